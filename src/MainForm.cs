@@ -551,6 +551,7 @@ namespace GoMan
                         {
                             ShowHelp();
                             Exit("");
+                            return;
                         }
                         else if (x.StartsWith("-logging"))
                         {
@@ -2601,7 +2602,7 @@ namespace GoMan
                 #region private double GetVersion(string strNodeText, Int32 nIndex)
                     /// <summary>
                     /// Returns 0 when there is no "v" or parsing fails. For example, "v6.1-123"
-                    /// -&gt; "6.1" -&gt; "6,1" -&gt; 6.1.
+                    /// -&gt; "6.1" -&gt; 6.1, whatever the current culture.
                     /// </summary>
                     private double GetVersion(string strNodeText, Int32 nIndex)
                     {
@@ -2644,10 +2645,8 @@ namespace GoMan
                                 strVersion = strVersion.Substring(0, nTest);
                                 strVersion = strVersion.TrimEnd();
                             }
-                            // The dot becomes a comma, so parsing assumes a culture that uses a
-                            // comma as its decimal separator.
-                            strVersion = strVersion.Replace(".", ",");
-                            Double.TryParse(strVersion, out dVersion);
+                            // The version always has a dot as its decimal separator.
+                            Double.TryParse(strVersion, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dVersion);
                         }
                         return dVersion;
                     }
@@ -3430,19 +3429,13 @@ namespace GoMan
                         }
                         // Different Lanugages
                         string strLang = "";
-                        // Each code is taken from the two characters before a comma. The final
-                        // code, which has no comma after it, is never used. For example, "cz,dk"
-                        // removes only "cz" files.
-                        for (Int32 j = 0; j < m_strLanguagesToDelete.Length; j += 2)
+                        // Every comma-separated code is used. For example, "cz,dk" removes the
+                        // "cz" and the "dk" files.
+                        foreach (string strCode in m_strLanguagesToDelete.Split(','))
                         {
-                            j = m_strLanguagesToDelete.IndexOf(",", j);
-                            if (j < 0)
-                            {
-                                break;
-                            }
                             // Files are removed only if their name contains this exact pattern
                             // with the two-letter code in the middle.
-                            strLang = "_xxxxxxxxx_" + m_strLanguagesToDelete.Substring(j-2, 2) + "_x.";
+                            strLang = "_xxxxxxxxx_" + strCode.Trim() + "_x.";
                             if (fi.Name.Contains(strLang))
                             {
                                 Logging("Gelöscht wird: " + strDestDir + "\\" + fi.Name, "", false);

@@ -1,0 +1,36 @@
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace GoMan.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void StartListsUsersDevicesAndPackageTree()
+        {
+            TestLibrary lib = new TestLibrary();
+            MainForm form = lib.Start("-Logging");
+
+            Assert.Equal(new[] { "anna@example.org", "bernd@example.org" }, Ui.Get<ListBox>(form, "listBoxUser").Items.Cast<string>());
+            Assert.Equal(new[] { "Wohnmobil  (E4245)", "Auto  (P4440)" }, Ui.Get<ListBox>(form, "listBoxDevice").Items.Cast<string>());
+            Assert.Equal(new[] { "Kartendaten (1)", "Sonderziele (1)", "Spracherkennung (2)", "Software (4)", "Sonstiges (2)", "Sonderziele #1 (1)" },
+                Ui.Get<TreeView>(form, "TriStateTreeView").Nodes.Cast<TreeNode>().Select(tn => tn.Text));
+            Assert.Equal(Color.Red, Ui.Node(form, "Alpenländer").ForeColor);
+            Assert.NotEqual(Color.Red, Ui.Node(form, "Zentraleuropa").ForeColor);
+            Assert.True(File.Exists(Path.Combine(lib.Work, "Log", "Error.log")));
+        }
+
+        [Fact]
+        public void HelpShowsParametersAndEnds()
+        {
+            TestLibrary lib = new TestLibrary();
+            MainForm form = new MainForm(new[] { "/?" });
+
+            Assert.StartsWith("Folgende Aufrufparameter", Dialogs.Texts.Single());
+            Assert.True(form.IsDisposed);
+        }
+    }
+}
