@@ -40,6 +40,7 @@ namespace GoMan
             this.textBoxInfo.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
             this.textBoxInfo.Size = new System.Drawing.Size(560, 300);
             this.textBoxInfo.TabIndex = 0;
+            this.textBoxInfo.TabStop = false;
             // 
             // labelLicense
             // 
@@ -86,7 +87,8 @@ namespace GoMan
             // 
             // InfoForm
             // 
-            this.AcceptButton = this.buttonClose;
+            this.AcceptButton = this.buttonKey;
+            this.CancelButton = this.buttonClose;
             this.ClientSize = new System.Drawing.Size(584, 416);
             this.Controls.Add(this.textBoxInfo);
             this.Controls.Add(this.labelLicense);

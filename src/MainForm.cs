@@ -3640,7 +3640,16 @@ namespace GoMan
                            }
                            return;
                         }
-                        Process.Start(m_strCheckLogFile);
+                        try
+                        {
+                            // The log is opened with the desktop's viewer. Where none can be
+                            // started, the check still goes on to its message.
+                            Process.Start(m_strCheckLogFile);
+                        }
+                        catch (Exception exOpen)
+                        {
+                            Logging("Error in buttonCheck_Click(): " + exOpen.Message.ToString(), "Error", true);
+                        }
                         string strInfo;
                         if (!m_bLicensed)
                         {

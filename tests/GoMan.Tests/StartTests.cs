@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -21,6 +22,18 @@ namespace GoMan.Tests
             Assert.Equal(Color.Red, Ui.Node(form, "Alpenländer").ForeColor);
             Assert.NotEqual(Color.Red, Ui.Node(form, "Zentraleuropa").ForeColor);
             Assert.True(File.Exists(Path.Combine(lib.Work, "Log", "Error.log")));
+        }
+
+        [Fact]
+        public void StartWithoutDatabaseShowsErrorAndEnds()
+        {
+            TestLibrary lib = new TestLibrary();
+
+            // The open-file dialog is cancelled.
+            Assert.Throws<ApplicationException>(() => new MainForm(new string[0]));
+
+            Assert.Equal("Es konnte keine Datenbank gefunden werden!", Dialogs.Texts[0]);
+            Assert.StartsWith("Fehler beim Lesen der Datenbank!", Dialogs.Last);
         }
 
         [Fact]

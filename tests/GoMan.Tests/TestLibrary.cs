@@ -87,10 +87,7 @@ namespace GoMan.Tests
             {
                 di = di.Parent;
             }
-            string strStubs = Path.Combine(di.FullName, "stubs");
-            // The consistency check opens Check.log with the desktop's viewer: the one in stubs/.
-            Environment.SetEnvironmentVariable("PATH", strStubs + ":" + Environment.GetEnvironmentVariable("PATH"));
-            return strStubs;
+            return Path.Combine(di.FullName, "stubs");
         }
     }
 
@@ -159,7 +156,7 @@ namespace GoMan.Tests
         public static object Call(object form, string strName, params object[] args)
         {
             MethodInfo mi = form.GetType().GetMethods(Flags).Single(m => m.Name == strName && m.GetParameters().Length == args.Length
-                && m.GetParameters().Select((p, i) => args[i] == null || p.ParameterType.IsInstanceOfType(args[i])).All(b => b));
+                && m.GetParameters().Select((p, i) => args[i] == null || p.ParameterType == typeof(object) || p.ParameterType == args[i].GetType()).All(b => b));
             return mi.Invoke(form, args);
         }
 
