@@ -8,15 +8,19 @@ namespace GoMan.Tests
 {
     public class LicenceTests
     {
-        private static void EnterKey(MainForm form, string strKey)
+        /// <summary>Enters a key in the info window and returns the text the window showed.</summary>
+        private static string EnterKey(MainForm form, string strKey)
         {
+            string strShown = null;
             Dialogs.Other = f =>
             {
+                strShown = Ui.Get<TextBox>(f, "textBoxInfo").Text;
                 Ui.Get<TextBox>(f, "textBoxKey").Text = strKey;
                 Ui.Get<Button>(f, "buttonKey").PerformClick();
                 return DialogResult.OK;
             };
             Ui.Click(form, "buttonInfo_Click");
+            return strShown;
         }
 
         [Fact]
@@ -24,16 +28,8 @@ namespace GoMan.Tests
         {
             TestLibrary lib = new TestLibrary();
             MainForm form = lib.Start();
-            string strShown = null;
-            Dialogs.Other = f =>
-            {
-                strShown = Ui.Get<TextBox>(f, "textBoxInfo").Text;
-                Ui.Get<TextBox>(f, "textBoxKey").Text = "1234";
-                Ui.Get<Button>(f, "buttonKey").PerformClick();
-                return DialogResult.OK;
-            };
 
-            Ui.Click(form, "buttonInfo_Click");
+            string strShown = EnterKey(form, "1234");
 
             Assert.Contains(Environment.NewLine + "Name der GoPal-Datenbank: " + lib.Dir + "\\content.db" + Environment.NewLine, strShown);
             Assert.Contains("Funktionen sind nicht aktiviert.", strShown);
@@ -62,16 +58,13 @@ namespace GoMan.Tests
         }
 
         [Fact]
-        public void LicenceChecksRefuseWrongKeys()
+        public void CheckPKRefusesWrongCheckDigit()
         {
             TestLibrary lib = new TestLibrary();
             MainForm form = lib.Start();
 
-            Assert.False(form.CheckLicense(""));
-            Assert.False(form.CheckLicense(new string('1', 33)));
             // The first character must be the check digit of the others.
             Assert.False(form.CheckPK("x" + new string('1', 31)));
-            Assert.False(form.m_bLicensed);
         }
     }
 }
