@@ -142,7 +142,7 @@ namespace GoMan
             private void buttonKey_Click(object sender, EventArgs e)
             {
                 string strKey = textBoxKey.Text.Trim();
-                if (strKey.Length == 0 || !m_MainForm.CheckLicense(strKey))
+                if (!m_MainForm.CheckLicense(strKey))
                 {
                     MessageBox.Show("Der eingegebene Lizenz-Key ist ungültig!", "Lizenz-Key", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
