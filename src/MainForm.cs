@@ -72,6 +72,7 @@ namespace GoMan
             private static string m_strCheckLogFile  = "";
             private static Boolean m_bLogging   = true;
             private static Boolean m_bLoggingBackup = true;
+            private Boolean        m_bLoggingAufruf = false;
             private static Boolean m_bError     = false;
             private static Int32 g_nDateiAnzahl = 0;
             private static Boolean g_bInit      = true;
@@ -87,6 +88,7 @@ namespace GoMan
             private ArrayList      m_arrPfad_FS = new ArrayList();
             private ArrayList      m_arrPackageIDs = new ArrayList();
             private ArrayList      m_arrItemNames  = new ArrayList();
+            private ArrayList      m_arrZielPfade  = new ArrayList();
 
             public SQLiteConnection m_sqLiteConnection;
 
@@ -556,6 +558,7 @@ namespace GoMan
                         else if (x.StartsWith("-logging"))
                         {
                             m_bLogging = true;
+                            m_bLoggingAufruf = true;
                         }
                         else if (x == "-checklicense")
                         {
@@ -963,10 +966,14 @@ namespace GoMan
                 }
                 string strTest = Environment.ExpandEnvironmentVariables("%appdata%\\GoPal Assistant\\Library\\Content.db");
                 // When the default database exists, it replaces an earlier name that pointed to a
-                // missing file.
+                // missing file. Otherwise that name is dropped, so the file dialog asks.
                 if (File.Exists(strTest))
                 {
                     m_strDB3_Name = strTest;
+                }
+                else
+                {
+                    m_strDB3_Name = "";
                 }
                 if (m_strDB3_Name.Length == 0)
                 {
@@ -1157,7 +1164,8 @@ namespace GoMan
                                 }
                                 else 
                                 {
-                                    m_bLogging = false;
+                                    // The parameter '-Logging' wins over a stored false.
+                                    m_bLogging = m_bLoggingAufruf;
                                 }
                             }
                             else if (strXMLTagName == "LoggingBackup")
@@ -1321,7 +1329,7 @@ namespace GoMan
                                 str = "Item_" + (i+1).ToString("##00") + ">";
                                 // Each entry holds the package ID, then " * ", then "Category /
                                 // Item" text. Only the part before " * " is used on load.
-                                s = "\t<" + str + m_arrPackageIDs[i] + " * " + m_arrItemNames[i] + "</" + str;
+                                s = "\t<" + str + System.Security.SecurityElement.Escape(m_arrPackageIDs[i] + " * " + m_arrItemNames[i]) + "</" + str;
                                 writer.WriteLine(s);
                             }
                             s = "</TreeView>";
@@ -1665,12 +1673,12 @@ namespace GoMan
             }
             else if (e.ClickedItem.ToString().Equals("Alle ausgewählten Einträge löschen"))
             {
-                DeleteEntry(tv.TopNode, "");
+                DeleteEntry(tv.Nodes[0], "");
                 GetData();
             }
             else if (e.ClickedItem.ToString().Equals("Alle ungültigen Einträge löschen"))
             {
-                DeleteEntry(tv.TopNode, "invalid");
+                DeleteEntry(tv.Nodes[0], "invalid");
                 GetData();               
                 // Reset after the rebuild, so the "invalid" entry stays disabled until a later
                 // fill or check finds new red nodes.
@@ -1832,7 +1840,8 @@ namespace GoMan
                 {
                    // Rolls back all tables of this package. The caller's connection is closed here
                    // too.
-                   tnTransaction.Rollback();
+                   if (tnTransaction != null)
+                      tnTransaction.Rollback();
                    if (m_sqLiteConnection != null)
                       m_sqLiteConnection.Close();
                    Console.WriteLine(e.Message);
@@ -2207,10 +2216,14 @@ namespace GoMan
                             nReturned++;
                     }
                     m_sqLiteConnection.Close();
-                    return arry;
+                    // Packages without a German label are not read, so only the rows read are kept.
+                    string[,,,,,] arryGelesen = new string[nReturned, 1, 1, 1, 1, 6];
+                    Array.Copy(arry, arryGelesen, arryGelesen.Length);
+                    return arryGelesen;
                 }
                 catch (Exception e)
                 {
+                    m_sqLiteConnection.Close();
                     Logging("Error in SelectData(): " + e.Message.ToString() + ": " + strLog, "Error", true);
                     m_bError = true;
                     return null;
@@ -3175,6 +3188,7 @@ namespace GoMan
                     // The selection is saved before copying, so it survives even if copying fails.
                     LastTransfer("Save");
                     progressBarCopy.Increment(1);
+                    m_arrZielPfade.Clear();
                     
                     for (TreeNode tnParent = TriStateTreeView.Nodes[0]; tnParent != null; tnParent = tnParent.NextNode)
                     {
@@ -3306,8 +3320,8 @@ namespace GoMan
             #endregion
             #region private bool  DirectoryCopy(string strSourceDir, string strDestDir, bool bCopySubDirs)
                 /// <summary>
-                /// Returns true only when the source folder is missing or unreadable. Per-file
-                /// failures are logged and set m_bError but still return false. Files not matching
+                /// Returns true when the source folder is missing or unreadable, or when a file of this
+                /// setup failed to copy; such failures are logged and set m_bError. Files not matching
                 /// the chosen resolution or belonging to listed languages are then removed from the
                 /// target.
                 /// </summary>
@@ -3370,10 +3384,11 @@ namespace GoMan
                         {
                             strLog = Path.Combine(strDestDir, subdir.Name);
                             // Without backup, existing target subfolders are removed before
-                            // copying, except "MapRegions", which ExecuteSetup already cleared.
+                            // copying, except "MapRegions", which ExecuteSetup already cleared,
+                            // and those an earlier package of this setup has already filled.
                             if (!m_bPaketSicherung)
                             {
-                                if (!strLog.EndsWith("MapRegions")) // extra weil selektiert
+                                if (!strLog.EndsWith("MapRegions") && !m_arrZielPfade.Contains(strLog)) // extra weil selektiert
                                 {
                                     try
                                     {
@@ -3390,6 +3405,7 @@ namespace GoMan
                                     }
                                 }
                             }
+                            m_arrZielPfade.Add(strLog);
                             DirectoryCopy(subdir.FullName, strLog, bCopySubDirs);
                         }
                     }
@@ -3443,7 +3459,7 @@ namespace GoMan
                             }
                         }
                     }
-                    return false;
+                    return m_bError;
                 }
             #endregion
 
@@ -3728,6 +3744,7 @@ namespace GoMan
                     catch (Exception ex)
                     {
                         Cursor.Current = Cursors.Default;
+                        m_sqLiteConnection.Close();
                         Logging("Error in buttonCheck_Click(): " + ex.Message.ToString() + " -> " + strSql, "Error", true);
                         m_bError = true;
                     }

@@ -34,6 +34,34 @@ namespace GoMan.Tests
         }
 
         [Fact]
+        public void SetupWithoutBackupKeepsSharedSubfoldersAndReportsFilesNotCopied()
+        {
+            TestLibrary lib = new TestLibrary();
+            lib.WriteSettings("<PaketSicherung>false</PaketSicherung>");
+            foreach (string strTag in new[] { "poi00001", "sprach01" })
+            {
+                Directory.CreateDirectory(Path.Combine(lib.Package(strTag), "Data"));
+                File.WriteAllText(Path.Combine(lib.Package(strTag), "Data", strTag + ".dat"), strTag);
+            }
+            MainForm form = lib.Start();
+            Ui.Node(form, "Tankstellen").Checked = true;
+            Ui.Node(form, "Spracherkennung").Checked = true;
+
+            Ui.Click(form, "buttonSetup_Click");
+
+            Assert.StartsWith("Das Setup-Paket wurde erfolgreich erstellt", Dialogs.Last);
+            Assert.Equal(new[] { "poi00001.dat", "sprach01.dat" }, Directory.GetFiles(Path.Combine(lib.SetupDir, "Data")).Select(Path.GetFileName).OrderBy(f => f));
+
+            // A file of the setup that is held open cannot be overwritten.
+            using (new FileStream(Path.Combine(lib.SetupDir, "poi00001_xxxxxxxxx_de_x.txt"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Ui.Click(form, "buttonSetup_Click");
+            }
+
+            Assert.StartsWith("Beim Zusammenstellen des Setup-Pakets kam es leider zu Fehlern.", Dialogs.Last);
+        }
+
+        [Fact]
         public void SetupRemovesEveryLanguageOfTheDeleteList()
         {
             TestLibrary lib = new TestLibrary();

@@ -13,6 +13,8 @@ namespace GoMan.Tests
         public void StartListsUsersDevicesAndPackageTree()
         {
             TestLibrary lib = new TestLibrary();
+            // A package without a German label is not listed.
+            lib.Sql("insert into Packages values ('engl0001', '6.0-600', 3, 100); insert into PackageLabels values ('engl0001', 'en', 'English')");
             MainForm form = lib.Start("-Logging");
 
             Assert.Equal(new[] { "anna@example.org", "bernd@example.org" }, Ui.Get<ListBox>(form, "listBoxUser").Items.Cast<string>());
@@ -28,10 +30,14 @@ namespace GoMan.Tests
         public void StartWithoutDatabaseShowsErrorAndEnds()
         {
             TestLibrary lib = new TestLibrary();
+            lib.WriteSettings("", lib.Dir + "\\fehlt.db");
+            bool bAsked = false;
+            Dialogs.Other = f => { bAsked = true; return DialogResult.Cancel; };
 
-            // The open-file dialog is cancelled.
+            // The stored database is missing, and the open-file dialog is cancelled.
             Assert.Throws<ApplicationException>(() => new MainForm(new string[0]));
 
+            Assert.True(bAsked);
             Assert.Equal("Es konnte keine Datenbank gefunden werden!", Dialogs.Texts[0]);
             Assert.StartsWith("Fehler beim Lesen der Datenbank!", Dialogs.Last);
         }

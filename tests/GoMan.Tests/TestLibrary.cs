@@ -62,10 +62,10 @@ namespace GoMan.Tests
 
         public string SetupDir { get { return Path.Combine(Dir, "_PNA-Setup"); } }
 
-        public void WriteSettings(string strElements)
+        public void WriteSettings(string strElements, string strDB3 = "")
         {
             Directory.CreateDirectory(Path.Combine(Work, "Settings"));
-            File.WriteAllText(Path.Combine(Work, "Settings", "Settings.xml"), "<Configuration><Name_DB3></Name_DB3>" + strElements + "</Configuration>");
+            File.WriteAllText(Path.Combine(Work, "Settings", "Settings.xml"), "<Configuration><Name_DB3>" + strDB3 + "</Name_DB3>" + strElements + "</Configuration>");
         }
 
         private static string Run(string strFile, string strArgs)
