@@ -3766,8 +3766,8 @@ namespace GoMan
                 if (folderBrowserDialog.ShowDialog() == DialogResult.OK)
                 {
                     m_strTransferDir = folderBrowserDialog.SelectedPath.ToString();
-                    DriveInfo[] suckmyass = DriveInfo.GetDrives();
-                    foreach (DriveInfo d in suckmyass)
+                    DriveInfo[] arrDrives = DriveInfo.GetDrives();
+                    foreach (DriveInfo d in arrDrives)
                     {
                         // On a fixed drive "_PNA-Setup" is added to the chosen folder. On
                         // removable drives the folder is used as chosen. This also makes the
