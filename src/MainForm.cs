@@ -3096,7 +3096,7 @@ namespace GoMan
             {
                 string strPathOld = "";
                 string strPath    = "";
-                Boolean bOK       = false;
+                Boolean bFehler   = false;
                 Boolean bStep     = false;
                 string  strPackageType = "";
                 string  strItem   = "";
@@ -3231,12 +3231,12 @@ namespace GoMan
                                     bStep = true;
                                     Logging("Das Verzeichnis des Paketes '" + strPackageType + " \\ " + tnChild.Text + "' konnte nicht ermittelt werden!", "Error", true);
                                 }
-                                // bOK becomes true when any step reported an error. DirectoryCopy
+                                // bFehler becomes true when any step reported an error. DirectoryCopy
                                 // returns true on error, and a package without a path also counts
                                 // as an error.
-                                if (bStep && !bOK)
+                                if (bStep && !bFehler)
                                 {
-                                    bOK = true;
+                                    bFehler = true;
                                 }
                             }
                         }
@@ -3247,7 +3247,7 @@ namespace GoMan
                     
                     // True means at least one error occurred. The success message appears only
                     // when every step returned false.
-                    if (bOK)
+                    if (bFehler)
                     {
                         MessageBox.Show("Beim Zusammenstellen des Setup-Pakets kam es leider zu Fehlern." + "\n" + "Im Log-File '.\\Log\\GoMan.log' stehen dazu weitere Infos!", "GoPal-Setup", MessageBoxButtons.OK, MessageBoxIcon.Warning);                           
                     }
