@@ -630,7 +630,7 @@ namespace GoMan
                 string strInfo = "GoPal-Manager (GoMan) V" + this.ProductVersion.ToString() + ", Copyright © Lanbero (2012)";
                 strText += "\n-Logging\n         protokolliert (fast) alle Schritte mit";
                 strText += "\n\n-db=\"" + Environment.ExpandEnvironmentVariables("%appdata%\\GoPal Assistant\\Library\\content.db") + "\"\n         Angabe zum Speicherort der Datenbank";
-                DialogResult dlgres = MessageBox.Show(strText, strInfo, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(strText, strInfo, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
         #endregion
         
@@ -1487,7 +1487,6 @@ namespace GoMan
         }
         private void OnContextMenuUser(object sender, ToolStripItemClickedEventArgs e)
         {
-            ContextMenuStrip menu = (ContextMenuStrip)sender;
             if (e.ClickedItem.ToString().Equals("Aktualisieren"))
             {
                 GetUser();
@@ -1560,7 +1559,6 @@ namespace GoMan
         }
         private void OnContextMenuDevice(object sender, ToolStripItemClickedEventArgs e)
         {
-            ContextMenuStrip menu = (ContextMenuStrip)sender;
             if (e.ClickedItem.ToString().Equals("Aktualisieren"))
             {
                 GetDevices();
@@ -2994,7 +2992,7 @@ namespace GoMan
                         }
                         Logging("Error in SetCheckClean(): " + e.Message.ToString() + " " + strLog, "Error", true);
                         m_bError = true;
-                        DialogResult dlgres = MessageBox.Show("Beim Auslesen der Informationen aus dem 'TreeView' kam es zu folgendem Fehler!" + "\n\n" + "\"" + e.Message.ToString(), "GoPal-Setup", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        MessageBox.Show("Beim Auslesen der Informationen aus dem 'TreeView' kam es zu folgendem Fehler!" + "\n\n" + "\"" + e.Message.ToString(), "GoPal-Setup", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         nReturn = nRet;
                     }
                     return nReturn;
@@ -3671,7 +3669,7 @@ namespace GoMan
                         {
                             strInfo  = "Infos zur notwendigen Bereinigung der Datenbank stehen in der " + m_strCheckLogFile + "\n";
                             strInfo += "Bei der Bereinigung würde im Vorfeld automatisch die aktuelle '" + m_strDB3_Name + "' gesichert werden.\n\nMit dem Erwerb des Lizenz-Keys würde diese Funktion freigeschaltet werden.";
-                            DialogResult dlgres = MessageBox.Show(strInfo, "Konsistenz-Check", MessageBoxButtons.OK, MessageBoxIcon.Question);
+                            MessageBox.Show(strInfo, "Konsistenz-Check", MessageBoxButtons.OK, MessageBoxIcon.Question);
                             return;
                         }
                         strInfo  = "Infos zur notwendigen Bereinigung der Datenbank stehen in der " + m_strCheckLogFile + "\n";
